@@ -1,0 +1,7 @@
+namespace Common
+{
+    public static class GlobalConstString
+    {
+        public const string UpdateConsoleVersion = "1.0.0";
+    }
+}
