@@ -574,7 +574,32 @@ namespace UpdateConsole
 
         private static void executeScriptPS(string dirToProcess, NerpAppType nerpAppType)
         {
-
+            try
+            {
+                foreach (var file in Directory.GetFiles(dirToProcess, "*.ps1").OrderBy(o => o))
+                {
+                    var startInfo = new ProcessStartInfo("pwsh", $"-NoProfile -NonInteractive -ExecutionPolicy Bypass -File \"{file}\"")
+                    {
+                        UseShellExecute = false,
+                        RedirectStandardError = true
+                    };
+                    using (var process = Process.Start(startInfo))
+                    {
+                        var error = process.StandardError.ReadToEnd();
+                        process.WaitForExit();
+                        if (process.ExitCode != 0)
+                        {
+                            throw new Exception($"{Path.GetFileName(file)} exited with code {process.ExitCode}: {error}");
+                        }
+                    }
+                }
+                System.Console.WriteLine($"Execute update: {dirToProcess}");
+            }
+            catch (Exception ex)
+            {
+                throw new Exception($"Error update: {dirToProcess} " + Environment.NewLine
+                    + $" => {ex.Message}");
+            }
         }
 
         /// <summary>

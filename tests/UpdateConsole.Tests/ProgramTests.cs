@@ -144,6 +144,30 @@ namespace UpdateConsole.Tests
             Assert.Contains("Error on check pending update", _out.ToString());
         }
 
+        [Fact]
+        public void ScriptPS_RunsTheScriptsInNameOrder_AndAFailingScriptStopsTheUpdate()
+        {
+            var first = Path.Combine(_temp, "first.txt");
+            var second = Path.Combine(_temp, "second.txt");
+            initBehindLicence((NerpAppType.UpdateServer, _temp));
+            var update = addUpdate(NerpAppType.UpdateServer, "Upd_00001_00002", "ScriptPS", "ScriptPS_00002.ps1", $"if (-not (Test-Path '{first}')) {{ exit 1 }}\nSet-Content '{second}' two");
+            addUpdate(NerpAppType.UpdateServer, "Upd_00001_00002", "ScriptPS", "ScriptPS_00001.ps1", $"Set-Content '{first}' one");
+
+            runPendingUpdates();
+
+            Assert.DoesNotContain("ERROR", _out.ToString());
+            Assert.True(File.Exists(second));
+            Assert.False(Directory.Exists(update));
+
+            var failing = addUpdate(NerpAppType.UpdateServer, "Upd_00002_00002", "ScriptPS", "ScriptPS_00003.ps1", "throw 'broken'");
+
+            runPendingUpdates();
+
+            Assert.Contains("ERROR: Error update:", _out.ToString());
+            Assert.Contains("broken", _out.ToString());
+            Assert.True(Directory.Exists(failing));
+        }
+
         [Theory]
         [InlineData(NerpAppType.NerpDashboardClient)]
         [InlineData(NerpAppType.NerpDashboardServer)]
