@@ -31,7 +31,7 @@ namespace UpdateConsole
         static readonly Regex _goBatchSeparator = new Regex(@"^\s*GO\s*$", RegexOptions.Multiline | RegexOptions.IgnoreCase);
 
         private const string _usernameFtp = "UpdateConsole";
-        private const string _pswFtp = "<FTP_PASSWORD>";
+        private static string _pswFtp => ConfigurationManager.AppSettings["FtpPassword"];
         private const string _ftpServerBase = "ftp://203.0.113.10:21/FtpServer";
         private const string _CashDbName = "NerpCash";
 
@@ -312,7 +312,7 @@ namespace UpdateConsole
                 foreach (var appToUpdate in _nerpAppToUpdate)
                 {
                     var currdir = Path.Combine(_checkerPath, appToUpdate.Key.ToString());
-                    var appDirToUpdate = Directory.GetDirectories(currdir);
+                    var appDirToUpdate = Directory.Exists(currdir) ? Directory.GetDirectories(currdir, "Upd_*") : new string[0];
 
                     foreach (var updateDirPath in appDirToUpdate)
                     {

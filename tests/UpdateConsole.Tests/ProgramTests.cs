@@ -136,12 +136,15 @@ namespace UpdateConsole.Tests
         }
 
         [Fact]
-        public void CheckPendingUpdate_ReportsAnInstalledAppWithNoUpdateFolder()
+        public void CheckPendingUpdate_OffersOnlyTheRenamedUpdateFolders()
         {
-            initBehindLicence((NerpAppType.NerpDashboardClient, _temp));
+            initBehindLicence((NerpAppType.UpdateServer, _temp));
+            var ready = addUpdate(NerpAppType.UpdateServer, "Upd_00001_00002", "ScriptPS", "ScriptPS_00001.ps1", "exit 0");
+            addUpdate(NerpAppType.UpdateServer, "temp_00002_00002", "ScriptPS", "ScriptPS_00002.ps1", "exit 0");
 
-            Assert.Null(call("checkPendingUpdate"));
-            Assert.Contains("Error on check pending update", _out.ToString());
+            Assert.Equal(true, call("checkPendingUpdate"));
+            Assert.Equal(new[] { (NerpAppType.UpdateServer, ready) },
+                (System.Collections.Generic.List<(NerpAppType, string)>)_program.GetField("_updateToDo", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null));
         }
 
         [Fact]
