@@ -18,7 +18,6 @@ using System.Net;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading;
-using Common.Helper;
 using StandardHelper.Enum;
 using ServiceStack;
 using ServiceStack.Text;
