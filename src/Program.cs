@@ -98,8 +98,7 @@ namespace UpdateConsole
                 GlobalServerProperty.Instance().UpdateConsoleBasePath = Path.GetDirectoryName(
                     Assembly.GetEntryAssembly().Location);
 
-                var drive = "C";
-                _checkerPath = $"{drive}:\\Nerp\\NerpUpdateChecker";
+                _checkerPath = "C:\\Nerp\\NerpUpdateChecker";
                 Directory.CreateDirectory(_checkerPath);
 
                 GlobalServerProperty.Instance().UpdateConsoleVersion = GlobalConstString.UpdateConsoleVersion;
@@ -540,7 +539,7 @@ namespace UpdateConsole
             {
                 throw new Exception($"Error update: {dirToProcess} " + Environment.NewLine
                     + $" => {ex.Message}"
-                    + Environment.NewLine + $"{ex?.InnerException?.Message}");
+                    + Environment.NewLine + $"{ex.InnerException?.Message}");
             }
         }
 
