@@ -372,31 +372,31 @@ namespace UpdateConsole
         private static void processUpdate((NerpAppType, string) update)
         {
             var dirs = Directory.GetDirectories(update.Item2);
-            var tempDirs = new Dictionary<string, string>();
+            var subDirs = new Dictionary<string, string>();
 
             foreach (var dir in dirs)
             {
                 var dirInfo = new DirectoryInfo(dir);
-                tempDirs.Add(dirInfo.Name.ToLower(), dirInfo.FullName);
+                subDirs.Add(dirInfo.Name.ToLower(), dirInfo.FullName);
             }
 
             var dirToProcess = default(string);
-            if (tempDirs.TryGetValue("ScriptPS".ToLower(), out dirToProcess))
+            if (subDirs.TryGetValue("ScriptPS".ToLower(), out dirToProcess))
             {
                 executeScriptPS(dirToProcess, update.Item1);
             }
 
-            if (tempDirs.TryGetValue("SqlStruct".ToLower(), out dirToProcess))
+            if (subDirs.TryGetValue("SqlStruct".ToLower(), out dirToProcess))
             {
                 executeSqlStruct(dirToProcess, update.Item1);
             }
 
-            if (tempDirs.TryGetValue("SqlData".ToLower(), out dirToProcess))
+            if (subDirs.TryGetValue("SqlData".ToLower(), out dirToProcess))
             {
                 executeSqlData(dirToProcess, update.Item1);
             }
 
-            if (tempDirs.TryGetValue("Files".ToLower(), out dirToProcess))
+            if (subDirs.TryGetValue("Files".ToLower(), out dirToProcess))
             {
                 executeFiles(dirToProcess, update.Item1);
             }
