@@ -7,6 +7,8 @@ if ! command -v pg_ctlcluster >/dev/null; then
   apt-get update
   DEBIAN_FRONTEND=noninteractive apt-get install -y postgresql
 fi
+# A server that ended without stopping leaves its socket's lock file, which can name a live process's id.
+pg_isready -q || rm -f /var/run/postgresql/.s.PGSQL.*
 service postgresql start
 until pg_isready -q -h localhost; do sleep 1; done
 
